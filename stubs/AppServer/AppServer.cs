@@ -32,7 +32,8 @@ namespace AppServer
         }
     }
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Mono's dispatcher sends a thrown fault's own message only when exception details are included.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class Service : IKSoEspecWCF
     {
         static readonly SqliteConnection db = Open();
