@@ -51,14 +51,12 @@ namespace KSoEspecBD
                     return System.DBNull.Value;
                 return varrResult;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may have applied the delta already, so it is not sent again; the
+                // session is rebuilt for the next call.
                 this.InicializaServer();
-                object varrResult;
-                varrResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (varrResult == null)
-                    return System.DBNull.Value;
-                return varrResult;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception Ex)
             {
@@ -539,14 +537,12 @@ namespace KSoEspecBD
                 return lR;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may have run the statement already, so it is not repeated; the
+                // session is rebuilt for the next call.
                 this.InicializaServer();
-                object[] lstdataIN = (object[])pDataIN;
-                object[] newDataOUT;
-                Int32 lR = com.EjecutarSQL(lstdataIN, out newDataOUT, out pStError);
-                pDataOUT = newDataOUT;
-                return lR;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
 
             }
             catch (Exception Ex)

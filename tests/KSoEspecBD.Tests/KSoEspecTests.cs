@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -59,6 +60,18 @@ namespace KSoEspecBD.Tests
         }
 
         static string Text(object bytes) { return Encoding.UTF8.GetString((byte[])bytes); }
+
+        /// <summary>
+        /// Creates table (a) whose every insert then runs a query of about two seconds, and cuts
+        /// the channel's timeout to half a second, so a call times out after the server wrote.
+        /// </summary>
+        static void SlowAfterWrite(IKSoEspec espec, string table)
+        {
+            Sql(espec, "create table " + table + "(a); create table " + table + "_big(x); " +
+                "with recursive c(x) as (select 1 union all select x + 1 from c where x < 15000) insert into " + table + "_big select x from c; " +
+                "create trigger " + table + "_slow after insert on " + table + " begin select count(*) from " + table + "_big p, " + table + "_big q; end");
+            ((IContextChannel)typeof(KSoEspec).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(espec)).OperationTimeout = TimeSpan.FromSeconds(0.5);
+        }
 
         [Fact]
         public void ProgramLogin_ReturnsUserOrRefusal()
@@ -126,6 +139,10 @@ namespace KSoEspecBD.Tests
             Assert.Equal(1, espec.EjecutarSQL(new object[] { "selec nothing" }, out dataOut, out error));
             Assert.Empty((object[])dataOut);
             Assert.Contains("syntax error", error);
+
+            SlowAfterWrite(espec, "slow_sql");
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => espec.EjecutarSQL(new object[] { "insert into slow_sql values (1)" }, out dataOut, out error)).Message);
+            Assert.Equal(new object[] { "1" }, Sql(espec, "select count(*) from slow_sql"));
         }
 
         [Fact]
@@ -153,6 +170,10 @@ namespace KSoEspecBD.Tests
             Assert.Equal(DBNull.Value, result);
             Assert.Equal(0, errors);
             Assert.Equal(new object[] { "1\tx", "2\ty" }, Sql(espec, "select * from upd"));
+
+            SlowAfterWrite(espec, "slow_upd");
+            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => ((IAppServer)espec).AS_ApplyUpdates("slow_upd", Encoding.UTF8.GetBytes("1"), 0, out errors, ref ownerData)).Message);
+            Assert.Equal(new object[] { "1" }, Sql(espec, "select count(*) from slow_upd"));
         }
 
         [Fact]
@@ -191,12 +212,14 @@ namespace KSoEspecBD.Tests
         }
 
         [Fact]
-        public void ServerRestarted_EjecutarSQLLogsInAgainAndRepeats()
+        public void ServerRestarted_GetRecordsLogsInAgainAndRepeats()
         {
-            IKSoEspec espec = Connect();
+            IAppServer appServer = Connect();
             server.Host.Close();
             server.Start();
-            Assert.Equal(new object[] { "42" }, Sql(espec, "select ?", 42));
+            int recsOut;
+            object parameters = 42;
+            Assert.Equal("42", Text(appServer.AS_GetRecords("", -1, out recsOut, 0, "select ?", ref parameters, ref ownerData)));
         }
 
         [Fact]
