@@ -578,12 +578,14 @@ namespace KSoEspecBD
 
         /// <summary>
         /// The two values are kept so that InicializaServer can rebuild the channel with them
-        /// later. Each call replaces the channel without closing the previous one.
+        /// later. Each call aborts the previous channel before replacing it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IKSoEspecWCF>(valueA, valueB). Channel;
         }
 

@@ -38,10 +38,10 @@ namespace KSoEspecBD.Tests
 
         public KSoEspecTests(ServerFixture server) { this.server = server; }
 
-        KSoEspec Connect(string user = "tester")
+        KSoEspec Connect(string user = "tester", ServerFixture at = null)
         {
             KSoEspec espec = new KSoEspec();
-            espec.Set_Appserver("localhost", server.Port);
+            espec.Set_Appserver("localhost", (at ?? server).Port);
             if (user != null)
             {
                 object dataOut;
@@ -62,15 +62,19 @@ namespace KSoEspecBD.Tests
         static string Text(object bytes) { return Encoding.UTF8.GetString((byte[])bytes); }
 
         /// <summary>
-        /// Creates table (a) whose every insert then runs a query of about two seconds, and cuts
-        /// the channel's timeout to half a second, so a call times out after the server wrote.
+        /// Connects to own, creates table (a) whose every insert then runs a query of about two
+        /// seconds, and cuts the channel's timeout to half a second, so a call times out after the
+        /// server wrote. The server is the test's own: after a session is aborted mid-call, Mono's
+        /// listener can lose the next connection.
         /// </summary>
-        static void SlowAfterWrite(IKSoEspec espec, string table)
+        KSoEspec SlowAfterWrite(ServerFixture own, string table)
         {
+            KSoEspec espec = Connect("tester", own);
             Sql(espec, "create table " + table + "(a); create table " + table + "_big(x); " +
                 "with recursive c(x) as (select 1 union all select x + 1 from c where x < 15000) insert into " + table + "_big select x from c; " +
                 "create trigger " + table + "_slow after insert on " + table + " begin select count(*) from " + table + "_big p, " + table + "_big q; end");
             ((IContextChannel)typeof(KSoEspec).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(espec)).OperationTimeout = TimeSpan.FromSeconds(0.5);
+            return espec;
         }
 
         [Fact]
@@ -140,9 +144,12 @@ namespace KSoEspecBD.Tests
             Assert.Empty((object[])dataOut);
             Assert.Contains("syntax error", error);
 
-            SlowAfterWrite(espec, "slow_sql");
-            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => espec.EjecutarSQL(new object[] { "insert into slow_sql values (1)" }, out dataOut, out error)).Message);
-            Assert.Equal(new object[] { "1" }, Sql(espec, "select count(*) from slow_sql"));
+            using (ServerFixture own = new ServerFixture())
+            {
+                KSoEspec slow = SlowAfterWrite(own, "slow_sql");
+                Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => slow.EjecutarSQL(new object[] { "insert into slow_sql values (1)" }, out dataOut, out error)).Message);
+                Assert.Equal(new object[] { "1" }, Sql(slow, "select count(*) from slow_sql"));
+            }
         }
 
         [Fact]
@@ -171,9 +178,12 @@ namespace KSoEspecBD.Tests
             Assert.Equal(0, errors);
             Assert.Equal(new object[] { "1\tx", "2\ty" }, Sql(espec, "select * from upd"));
 
-            SlowAfterWrite(espec, "slow_upd");
-            Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => ((IAppServer)espec).AS_ApplyUpdates("slow_upd", Encoding.UTF8.GetBytes("1"), 0, out errors, ref ownerData)).Message);
-            Assert.Equal(new object[] { "1" }, Sql(espec, "select count(*) from slow_upd"));
+            using (ServerFixture own = new ServerFixture())
+            {
+                KSoEspec slow = SlowAfterWrite(own, "slow_upd");
+                Assert.Contains("TimeoutException", Assert.Throws<COMException>(() => slow.AS_ApplyUpdates("slow_upd", Encoding.UTF8.GetBytes("1"), 0, out errors, ref ownerData)).Message);
+                Assert.Equal(new object[] { "1" }, Sql(slow, "select count(*) from slow_upd"));
+            }
         }
 
         [Fact]
