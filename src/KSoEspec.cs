@@ -297,13 +297,13 @@ namespace KSoEspecBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception Ex)
             {
@@ -563,7 +563,7 @@ namespace KSoEspecBD
         /// Re-creates the channel from the last address pair stored by Set_Appserver, then replays
         /// the last login input saved in g_data_in. Both must have been set by earlier calls, so
         /// retries only work after Set_Appserver and a ProgramLogin. A login result of 1 becomes a
-        /// COMException carrying the server's error text, so the retry after this call never runs.
+        /// COMException carrying the error text, so the retry after this call never runs.
         /// </summary>
         private void InicializaServer()
         {
