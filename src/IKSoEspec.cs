@@ -15,7 +15,7 @@ namespace KSoEspecBD
         /// This must be called before any other member, because every call goes through the channel
         /// created here.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         #region "IKI2MstClientes"
         // METODO PARA INICIO DE SESION APLICATIVO
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

@@ -22,8 +22,8 @@ namespace KSoEspecBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_host = null;
+        private string g_port = null;
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount,
             ref object OwnerData)
@@ -567,7 +567,7 @@ namespace KSoEspecBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -580,13 +580,13 @@ namespace KSoEspecBD
         /// The two values are kept so that InicializaServer can rebuild the channel with them
         /// later. Each call aborts the previous channel before replacing it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IKSoEspecWCF>(valueA, valueB). Channel;
+            com = new ServiceWrapper<ServiceReference.IKSoEspecWCF>(host, port). Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
