@@ -283,9 +283,8 @@ namespace KSoEspecBD
                 // The input is saved before the call so that InicializaServer can repeat this same
                 // login after a lost connection.
                 g_data_in = p_data_in;
-                object[] objparametros = (object[])p_data_in;
                 object[] objparametros_out;
-                Int32 returncode = com.ProgramLogin(objparametros, out objparametros_out , out p_txtError);
+                Int32 returncode = com.ProgramLogin((object[])p_data_in, out objparametros_out , out p_txtError);
                 p_data_out = objparametros_out;
                 return returncode;
             }
@@ -360,9 +359,7 @@ namespace KSoEspecBD
         {
             try
             {
-                DateTime newDataOUT;
-                 newDataOUT=com.BuscarFechaServidor();
-                return newDataOUT;
+                return com.BuscarFechaServidor();
 
             }
             catch (FaultException ex)
@@ -417,9 +414,8 @@ namespace KSoEspecBD
         {
             try
             {
-                object[] lstdataIN = (object[])pArrPrograma;
                 object[] newDataOUT;
-                com.BuscarPathProgramaArreglo(lstdataIN, pStParams, pStTipUsua, pStCodUsua, out newDataOUT );
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out newDataOUT );
                    pDataOUT = newDataOUT;
              
 
@@ -451,11 +447,7 @@ namespace KSoEspecBD
         {
             try
             {
-                object[] lstdataIN = (object[])pDataIN;
-
-                
-                Int32 lR = com.GenerarRMT(lstdataIN);
-                return lR;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException ex)
@@ -483,9 +475,7 @@ namespace KSoEspecBD
         {
             try
             {
-                object[] lstdataIN = (object[])pDataIN;
-
-                com.AsignaEmpresa(lstdataIN);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (FaultException ex)
@@ -514,9 +504,8 @@ namespace KSoEspecBD
         {
             try
             {
-                object[] lstdataIN = (object[])pDataIN;
                 object[] newDataOUT;
-                Int32 lR = com.EjecutarSQL(lstdataIN, out newDataOUT, out pStError);
+                Int32 lR = com.EjecutarSQL((object[])pDataIN, out newDataOUT, out pStError);
                 pDataOUT = newDataOUT;
                 return lR;
 
@@ -530,9 +519,8 @@ namespace KSoEspecBD
                 this.InicializaServer();
                 // The retry casts pDataIN again and repeats the same SQL once after logging in
                 // again.
-                object[] lstdataIN = (object[])pDataIN;
                 object[] newDataOUT;
-                Int32 lR = com.EjecutarSQL(lstdataIN, out newDataOUT, out pStError);
+                Int32 lR = com.EjecutarSQL((object[])pDataIN, out newDataOUT, out pStError);
                 pDataOUT = newDataOUT;
                 return lR;
 
